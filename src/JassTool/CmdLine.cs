@@ -86,6 +86,7 @@ namespace JassTool
                         string name = str.Substring(start, i - start);
                         arg.name = name.Replace(" ", "");
                         mArgs.Add(arg);
+                        arg = new CmdArg();
                     }
                     start = i + 1;
                     state = 1;
