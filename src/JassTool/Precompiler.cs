@@ -205,7 +205,7 @@ namespace JassTool
 
                                     if (ch == ')')
                                     {
-                                        found_str = line.Substring(k - index, (j - (k - index)) + 1);
+                                        found_str = line.Substring(k - index + 1, (j - (k - index + 1)) + 1);
                                         k = j;
                                         ParseJassType(found_str);
                                         break;
