@@ -44,7 +44,7 @@ namespace JassTool
                 {
                     text_block = !text_block;
                 }
-                else if (ch == '-')
+                else if (ch == '-' && text_block == false)
                 {
                     if (state == 2)
                     {
@@ -119,14 +119,15 @@ namespace JassTool
                     start = i + 1;
                     state = 2;
                 }
-                else if (ch == '=')
+                else if (ch == '=' && text_block == false)
                 {
                     string option = str.Substring(start, i - start);
                     opts.option = option;
                     start = i + 1;
                     state = 3;
                 }
-                else if (i == str.Length - 1)
+
+                if (i == str.Length - 1)
                 {
                     string last = str.Substring(start);
 

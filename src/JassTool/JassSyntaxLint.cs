@@ -64,6 +64,7 @@ namespace JassTool
 
             sTypeNames.Add(KWT_INTEGER);
             sTypeNames.Add(KWT_REAL);
+            sTypeNames.Add(KWT_BOOLEAN);
             sTypeNames.Add(KWT_STRING);
             sTypeNames.Add(KWT_HASHTABLE);
             sTypeNames.Add(KWT_UNIT);
@@ -252,7 +253,7 @@ namespace JassTool
                 }
 
                 string ret_type = tokens[args_end + 1];
-                if (IsTypeName(ret_type) == false)
+                if (IsTypeName(ret_type) == false && ret_type != KW_NOTHING)
                 {
                     ToolBase.Log(LogLevel.Error, "Function " + tokens[1] + " has an invalid return type " + ret_type + ", at line " + lineNumber);
                     return false;

@@ -356,6 +356,8 @@ namespace JassTool
             catch (Exception e)
             {
                 Unreferenced(e);
+                ToolBase.Log(LogLevel.Error, "Precompile failed to write the output. Exception thrown! " + e.Message);
+                return false;
             }
 
             return true;

@@ -21,6 +21,11 @@ namespace JassTool.Tests
             Assert.Equal("b.j", value);
             Assert.False(CmdLine.GetArgOption("template", "file", out value));
             Assert.Equal("", value);
+
+            // a quoted value keeps '-' and '=', and a final quote still ends the argument
+            CmdLine.Parse("-template /file=\"a-b=c.j\"");
+            Assert.True(CmdLine.GetArgOption("template", "file", out value));
+            Assert.Equal("\"a-b=c.j\"", value);
         }
 
         [Fact]
@@ -61,6 +66,12 @@ namespace JassTool.Tests
             Write("project.txt", "Gone\n");
             Assert.Contains("[Error]:Failed to open project path project.txt\n", Run("-precompile", "/project=project.txt", "/output=out.j"));
             Assert.False(File.Exists(Path.Combine(Dir, "out.j")));
+
+            Write("project.txt", "Object\n");
+            Write("Object.j", ObjectFile);
+            bool written = true;
+            Assert.Contains("[Error]:Precompile failed to write the output.", Capture(() => written = Precompiler.Compile("project.txt", "nodir\\o.j")));
+            Assert.False(written);
         }
 
         [Fact]
@@ -80,6 +91,7 @@ namespace JassTool.Tests
         [InlineData("function f takes nothing returns", "Function f is missing return type, at line 7")]
         [InlineData("function f takes nothing returns widget", "Function f has an invalid return type widget, at line 7")]
         [InlineData("function f takes unit u, real r returns integer", null)]
+        [InlineData("function f takes boolean b returns nothing", null)]
         public void LintChecksFunctionDefinition(string line, string error)
         {
             bool valid = true;
