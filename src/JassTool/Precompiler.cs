@@ -72,10 +72,10 @@ namespace JassTool
 
             public void ParseJassType(string text)
             {
-                int start_of_framents = text.IndexOf('(');
+                int start_of_fragments = text.IndexOf('(');
                 int end_of_fragments = text.IndexOf(')');
 
-                if (start_of_framents < 0)
+                if (start_of_fragments < 0)
                 {
                     ToolBase.Log(LogLevel.Error, "Missing ')' for " + text);
                     return;
@@ -86,7 +86,7 @@ namespace JassTool
                     ToolBase.Log(LogLevel.Error, "Missing ')' for " + text);
                     return;
                 }
-                string text_block = text.Substring(start_of_framents + 1, end_of_fragments - start_of_framents - 1);
+                string text_block = text.Substring(start_of_fragments + 1, end_of_fragments - start_of_fragments - 1);
 
                 if (string.IsNullOrEmpty(text_block))
                 {
