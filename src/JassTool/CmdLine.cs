@@ -35,8 +35,6 @@ namespace JassTool
 
             bool text_block = false;
 
-            string str_no_spaces = str.Replace(" ", "");
-
             for (int i = 0; i < str.Length; i++)
             {
                 char ch = str[i];
@@ -165,11 +163,8 @@ namespace JassTool
             {
                 return mArgs.Exists(x => x.name == arg);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                if (e.Message != String.Empty)
-                {
-                }
                 return false;
             }
         }
@@ -185,11 +180,8 @@ namespace JassTool
                 }
                 return false;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                if (e.Message != String.Empty)
-                {
-                }
                 return false;
             }
         }
@@ -211,11 +203,8 @@ namespace JassTool
                 }
                 return false;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                if (e.Message != String.Empty)
-                {
-                }
                 return false;
             }
         }

@@ -172,7 +172,7 @@ namespace JassTool
             ArgPair argpair = ArgPair.Create();
             
             int index = 3;      // token index
-            int args_end = 3;   // arg end index
+            int args_end = index;   // arg end index
 
             for (int i = index; i < tokens.Count; i++)
             {

@@ -63,7 +63,6 @@ namespace JassTool
                 }
                 catch (Exception e)
                 {
-                    Unreferenced(e);
                     ToolBase.Log(LogLevel.Error, e.ToString());
                     return false;
                 }
@@ -298,9 +297,7 @@ namespace JassTool
                     builder.Append(mFiles[i].mGeneratedText);
                 }
 
-                string output = builder.ToString();
-
-                return output;
+                return builder.ToString();
             }
 
         }
@@ -355,7 +352,6 @@ namespace JassTool
             }
             catch (Exception e)
             {
-                Unreferenced(e);
                 ToolBase.Log(LogLevel.Error, "Precompile failed to write the output. Exception thrown! " + e.Message);
                 return false;
             }
