@@ -46,7 +46,5 @@ namespace JassTool
             }
             Console.WriteLine(text + msg.ToString());
         }
-
-        public static void Unreferenced(object o) { }
     }
 }
